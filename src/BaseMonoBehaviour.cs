@@ -1,0 +1,12 @@
+using UnityEngine;
+ 
+/// <summary>
+/// Override these hooks and register with UpdateManagerAdvanced; only UpdateNormal is called by the
+/// code shown here.
+/// </summary>
+public abstract class BaseMonoBehaviour : MonoBehaviour
+{ 
+    public virtual void UpdateNormal() { }
+    public virtual void UpdateFixed() { }
+    public virtual void UpdateLate() { } 
+}
