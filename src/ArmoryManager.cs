@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ArmoryManager : MonoBehaviour
+{
+    public enum ItemType { Primary, Secondary, Special, PlayerModel, SuppotDrone, Material }
+}

@@ -1,0 +1,4 @@
+public class CurrencyExpManager
+{
+    public static string expPswd = "xpLevelSettingsKey";
+}
