@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> pendingDestroy = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static event Action<float> PhysicsStep;
         internal static event Action ResetState;
 
         /// <summary>Creates a prefab: an object outside the scene, registered as a resource by its name.</summary>
@@ -35,7 +34,8 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             RunStarts();
-            PhysicsStep?.Invoke(Time.deltaTime);
+            Physics.Step(Time.deltaTime);
+            AI.NavMeshAgent.StepAll(Time.deltaTime);
             RunStarts();
             Broadcast("Update");
             ResumeCoroutines(false);
@@ -64,9 +64,13 @@ namespace UnityEngine
             Input.Reset();
             Screen.width = 1920;
             Screen.height = 1080;
+            Application.systemLanguage = SystemLanguage.English;
+            Application.platform = RuntimePlatform.LinuxPlayer;
             PlayerPrefs.DeleteAll();
             Resources.Clear();
             Random.InitState(0);
+            Physics.Reset();
+            Photon.OfflineRoom.Reset();
             ResetState?.Invoke();
         }
 
@@ -414,7 +418,7 @@ namespace UnityEngine
                 bool engineType = t.Assembly == typeof(Object).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = engineType || (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField), false);
+                    bool serialized = !f.IsNotSerialized && (engineType || f.IsPublic || f.IsDefined(typeof(SerializeField), false));
                     if (!serialized) continue;
                     var value = CopyValue(f.GetValue(src), f.FieldType, map, depth, engineType);
                     if (value != Skip) f.SetValue(dst, value);
@@ -451,7 +455,7 @@ namespace UnityEngine
             }
             if (type.IsValueType)
             {
-                if (type.Assembly == typeof(Object).Assembly) return value;
+                if (type.Assembly == typeof(Object).Assembly || type.Assembly == typeof(object).Assembly) return value;
                 object boxed = RuntimeHelpers.GetUninitializedObject(type);
                 CopyFields(value, boxed, type, map, depth + 1);
                 return boxed;

@@ -12,7 +12,9 @@ namespace UnityEngine
         Transform parentTransform;
 
         public Vector3 localPosition { get; set; }
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        Quaternion localRot = Quaternion.identity;
+        // Unity keeps rotations normalized.
+        public Quaternion localRotation { get => localRot; set => localRot = Quaternion.Normalize(value); }
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
