@@ -1,5 +1,4 @@
 using UnityEngine;
-using Shooter;
 
 public class PlayerAnimationControl : MonoBehaviour {
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Shooter;
 
 public class VehicleAnimationControl : PlayerAnimationControl {
 

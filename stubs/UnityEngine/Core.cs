@@ -129,6 +129,16 @@ namespace UnityEngine
 
         public static Object Load(string path) => assets.TryGetValue(path, out var a) ? a : null;
         public static T Load<T>(string path) where T : Object => Load(path) as T;
+
+        /// <summary>Every component of the type in the scene, on inactive objects too.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            var list = new List<T>();
+            foreach (var go in Engine.objects.ToArray())
+                foreach (var c in go.components)
+                    if (!c.destroyed && c is T t) list.Add(t);
+            return list.ToArray();
+        }
     }
 
     public static class Debug

@@ -103,7 +103,11 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
         float min, max = 1f, current;
+
+        public Direction direction { get; set; }
 
         public float minValue { get => min; set { min = value; this.value = current; } }
         public float maxValue { get => max; set { max = value; this.value = current; } }

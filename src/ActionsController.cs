@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ActionsController : MonoBehaviour
+{
+    public enum ActionType
+    {
+        None,
+        Injection,
+        Melee
+    }
+}

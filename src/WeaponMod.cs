@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class WeaponMod : MonoBehaviour
+{
+    public enum SightType
+    {
+        None,
+        Holo,
+        Acog,
+        Sniper5x
+    }
+}

@@ -1,0 +1,6 @@
+public enum WeaponType
+{
+    Rifle,
+    Pistol,
+    Melee
+}
