@@ -13,7 +13,7 @@ public class AbilityActivatorInjection : AbilityActivator
 		if(this.cooldown)
 			return;
 
-        characterStats.TakeHealthInjection();
+        characterStats.TakeHealth();
         regenCor = StartCoroutine (RegenCor(0));
     }
 

@@ -921,6 +921,7 @@ public class Ai : TerraKnightForce.CharacterController
 
                 if (searchableCharacter != null && CanSeeTarget(searchableCharacter.scTransform, searchableCharacter.visCheckTransform))
                 {
+                    targetSearchabelCharacter = searchableCharacter;
                     targetTransform = searchableCharacter.scTransform;
                     lookAtActorId = searchableCharacter.characterId;
                     targetBounds = searchableCharacter.scBounds;

@@ -15,7 +15,7 @@ public class BorderVisualiser : MonoBehaviour
     /// </summary>
     private int collidersIntercepted;
 
-    private Collider playerCollider;
+    internal Collider playerCollider;
 
     void Start()
     {

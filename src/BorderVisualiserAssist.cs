@@ -15,6 +15,7 @@ public class BorderVisualiserAssist : MonoBehaviour
         if (other.gameObject == PlayerSpawner.myActivePlayer)
         {
             playerCollider = other;
+            borderVisualiser.playerCollider = other;
             borderVisualiser.CheckVisibility(1);
         }
     }

@@ -76,7 +76,7 @@ public class BulletMortarPhysical : BulletHomingMissile
 		}
 		collided = true;
 		// The effect faces back along the incoming path.
-		Explode(other, myTransform.position, Quaternion.LookRotation(-rb.velocity));
 		rb.isKinematic = true;
+		Explode(other, myTransform.position, Quaternion.LookRotation(-rb.velocity));
 	}
 }

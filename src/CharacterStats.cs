@@ -741,6 +741,8 @@ public class CharacterStats : MonoBehaviour
     {
         currentHealth = PlayerPrefs.GetFloat("TempPlayerHealth", 0);
         networkAgent.CurrentHealth = currentHealth;
+        if (isPlayer && networkAgent.LocalControl)
+            playerStateData = B64X.Encrypt((currentHealth + maxHealth).ToString(), SceneLoader.SessionId);
         UpdateHealth(0);
     }
 

@@ -15,6 +15,11 @@ public static class ObjectFinder
         return Object.FindObjectOfType<GameManager>();
     }
 
+    public static UIManager GetUIManager()
+    {
+        return Object.FindObjectOfType<UIManager>();
+    }
+
     /// <summary>
     /// A scene without a GameManager only shows characters.
     /// </summary>
@@ -36,6 +41,11 @@ public static class ObjectFinder
     public static HealthSlider GetEnemyBaseHealthSlider()
     {
         return FindHudPart<HealthSlider>("EnemyBaseHealthSlider");
+    }
+
+    public static VehicleButton GetVehicleButton()
+    {
+        return FindHudPart<VehicleButton>("VehicleButton");
     }
 
     static T FindHudPart<T>(string name) where T : Component

@@ -95,6 +95,8 @@ public class PlayerAnimationControl : MonoBehaviour {
 		get{ return lookAtObj; }
 	}
 
+	public int MeleeAnimationId { get; set; }
+
 	public virtual void SetWeaponPose (WeaponType weaponType, Transform leftHandPos, Vector3 rightHandOffset){
 	}
 

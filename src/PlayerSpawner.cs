@@ -1,7 +1,9 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Spawns the local player's character at "PlayerSpawnPosPVE" and keeps the local player's ids.
+/// Spawns the local player's character at "PlayerSpawnPosPVE", and again respawnTime after it is
+/// destroyed, and keeps the local player's ids.
 /// </summary>
 public class PlayerSpawner : MonoBehaviour
 {
@@ -12,11 +14,22 @@ public class PlayerSpawner : MonoBehaviour
     }
 
     public GameObject playerPrefab;
+    public float respawnTime = 5f;
 
     public static GameObject myActivePlayer;
     public static int PlayerId { get; private set; } = PhotonNetwork.player.ID;
     public static int TeamId { get; private set; } = PhotonNetwork.player.ID;
     public static GameMode MyGameMode { get; set; }
+
+    private void OnEnable()
+    {
+        CharacterStats.OnPlayerDestroyed += PlayerDestroyed;
+    }
+
+    private void OnDisable()
+    {
+        CharacterStats.OnPlayerDestroyed -= PlayerDestroyed;
+    }
 
     private void Start()
     {
@@ -32,6 +45,23 @@ public class PlayerSpawner : MonoBehaviour
         myActivePlayer = PhotonNetwork.Instantiate(playerPrefab.name, spawnPos.position, spawnPos.rotation, 0);
         myActivePlayer.GetComponent<NetworkAgent>().SetCharacter(PlayerId, TeamId, 0);
 
+        CharacterCustomizer customizer = myActivePlayer.GetComponent<CharacterCustomizer>();
+        if (customizer != null)
+        {
+            customizer.SetCharacterMods();
+        }
+
         GameCamera.SetFollowTarget(myActivePlayer.transform, PlayerId);
+    }
+
+    void PlayerDestroyed()
+    {
+        StartCoroutine(RespawnCor());
+    }
+
+    IEnumerator RespawnCor()
+    {
+        yield return new WaitForSeconds(respawnTime);
+        SpawnPlayer();
     }
 }

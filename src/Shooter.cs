@@ -213,7 +213,8 @@ public class Shooter : MonoBehaviour
                 halfCdDone = cooldownTime >= cooldown / 2f;
             }
         }
-        PlayShootEffect(false);
+        if (shootParticles != null) shootParticles.SetActive(false);
+        if (shootLight != null) shootLight.enabled = false;
         shooting = false;
     }
 

@@ -353,7 +353,7 @@ namespace UnityEngine
             return true;
         }
 
-        // Nearest entry of a ray into the collider; a ray that starts inside does not hit it.
+        // Nearest entry of a ray into the collider; a ray that starts inside or on it does not hit it.
         static bool RayShape(Collider col, Vector3 o, Vector3 dir, out float t, out Vector3 normal)
         {
             t = 0; normal = Vector3.zero;
@@ -377,7 +377,7 @@ namespace UnityEngine
                     tmax = Mathf.Min(tmax, t2);
                     if (tmin > tmax) return false;
                 }
-                if (axis < 0 || tmin < 0) return false;
+                if (axis < 0 || tmin <= 1e-4f) return false;
                 t = tmin;
                 Vector3 n = axis == 0 ? Vector3.right : axis == 1 ? Vector3.up : Vector3.forward;
                 normal = rot * (n * -Mathf.Sign(pd[axis]));
@@ -394,7 +394,7 @@ namespace UnityEngine
                 float bb = Vector3.Dot(m, dir), disc = bb * bb - (m.sqrMagnitude - r * r);
                 if (disc < 0) continue;
                 float ts = -bb - Mathf.Sqrt(disc);
-                if (ts >= 0 && ts < t) { t = ts; hit = true; }
+                if (ts > 1e-4f && ts < t) { t = ts; hit = true; }
             }
             Vector3 ab = b - a;
             float len = ab.magnitude;
@@ -407,7 +407,7 @@ namespace UnityEngine
                 {
                     float tc = (-B - Mathf.Sqrt(disc)) / (2 * A);
                     float along = Vector3.Dot(m + dir * tc, u);
-                    if (tc >= 0 && along >= 0 && along <= len && tc < t) { t = tc; hit = true; }
+                    if (tc > 1e-4f && along >= 0 && along <= len && tc < t) { t = tc; hit = true; }
                 }
             }
             if (!hit) return false;
