@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -14,6 +15,7 @@ public class NetworkAgent : MonoBehaviour
     private int teamIdAi;
     private bool hacked;
     private bool started;
+    private bool registered;
     private PhotonView view;
     private CharacterStats characterStats;
 
@@ -88,14 +90,20 @@ public class NetworkAgent : MonoBehaviour
         if (started) RegisterCharacter();
     }
 
-    private void Start()
+    /// <summary>
+    /// A character placed in the scene is registered a frame after it starts, once its stats know
+    /// the scene; a spawned one already was by SetCharacter.
+    /// </summary>
+    private IEnumerator Start()
     {
+        yield return null;
         started = true;
-        RegisterCharacter();
+        if (!registered) RegisterCharacter();
     }
 
     void RegisterCharacter()
     {
+        registered = true;
         if (characterStats != null) characterStats.SetSearhableCharacter();
     }
 
@@ -133,8 +141,8 @@ public class NetworkAgent : MonoBehaviour
         if (characterStats != null)
         {
             characterStats.SetDamageType(_damageType);
-            characterStats.SetSearhableCharacter();
         }
+        RegisterCharacter();
     }
 
     public void Destroy(int lastHitterId)
@@ -194,6 +202,14 @@ public class NetworkAgent : MonoBehaviour
     [PunRPC]
     void ShootRPC(bool specialWeapon, int weaponIndex, Quaternion rotation, Vector3 position, int targetId)
     {
-        GetComponent<WeaponManager>().ShootRemote(weaponIndex, rotation, position, targetId);
+        if (!specialWeapon)
+        {
+            GetComponent<WeaponManager>().ShootRemote(weaponIndex, rotation, position, targetId);
+            return;
+        }
+        foreach (AbilityActivator ability in GetComponentsInChildren<AbilityActivator>(true))
+        {
+            ability.ShootRemote(weaponIndex, rotation, position);
+        }
     }
 }

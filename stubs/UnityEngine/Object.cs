@@ -115,6 +115,11 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                Debug.LogError("Can't add component '" + type.Name + "' to " + name + " because such a component is already added");
+                return null;
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
