@@ -21,11 +21,6 @@ public class Director : MonoBehaviour
     protected GameObject spawnedEnemy;
     protected GameManager gameManager;
 
-    public int LevelRating
-    {
-        get { return levelRating; }
-    }
-
     public void StartDirector()
     {
         FindElements();

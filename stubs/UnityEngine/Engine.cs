@@ -418,7 +418,7 @@ namespace UnityEngine
                 bool engineType = t.Assembly == typeof(Object).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = !f.IsNotSerialized && (engineType || f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+                    bool serialized = !f.IsDefined(typeof(NonSerializedAttribute), false) && (engineType || f.IsPublic || f.IsDefined(typeof(SerializeField), false));
                     if (!serialized) continue;
                     var value = CopyValue(f.GetValue(src), f.FieldType, map, depth, engineType);
                     if (value != Skip) f.SetValue(dst, value);
