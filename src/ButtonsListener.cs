@@ -13,4 +13,16 @@ public class ButtonsListener : MonoBehaviour
             weaponManager.StartFire(fire);
         }
     }
+
+    /// <summary>
+    /// A HUD ability button passes its ActionsController.ActionType.
+    /// </summary>
+    public void PlayerActionFire(int actionType)
+    {
+        ActionsController actionsController = PlayerSpawner.myActivePlayer != null ? PlayerSpawner.myActivePlayer.GetComponent<ActionsController>() : null;
+        if (actionsController != null)
+        {
+            actionsController.Fire((ActionsController.ActionType)actionType);
+        }
+    }
 }

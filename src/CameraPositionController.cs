@@ -143,7 +143,7 @@ public class CameraPositionController : MonoBehaviour {
 			case 2 :
 				targetPosition = new Vector3(0f,0.15f,0.2f);
 				baseTransform.localPosition = cameraBaseFpsModePos;
-				playerController.LookAtPosition(tempPos - targetPosition , Vector3.zero);
+				playerController.LookAtPosition(tempPos - targetPosition , baseTransform.position);
 				break;
 			default : break;
 		}

@@ -19,7 +19,7 @@ public class ForceField : MonoBehaviour
 
     public int ActorId
     {
-        get { return networkAgent.photonView.viewID; }
+        get { return GetInstanceID(); }
     }
 
     public int TeamId

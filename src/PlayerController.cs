@@ -25,6 +25,7 @@ public class PlayerController : MonoBehaviour
     private void Awake()
     {
         myTransform = transform;
+        yawOffset = myTransform.eulerAngles.y - CrossPlatformInputManager.GetAxis(lookHorizontalAxis);
         ComponentFinder cf = GetComponent<ComponentFinder>();
         if (cf != null) weaponPlatform = cf.WeaponPlatformHorizontal();
     }

@@ -28,7 +28,7 @@ public class SearchableCharacter : MonoBehaviour
 
     public bool scIsPlayer
     {
-        get { return searchableCharacterType == SearchableCharacterType.Player; }
+        get { return GetComponent<PlayerController>() != null; }
     }
 
     public bool scIsBase

@@ -128,7 +128,7 @@ public class Shooter : MonoBehaviour
     {
         myGameObject = gameObject;
         myTransform = transform;
-        weaponManager = GetComponentInParent<WeaponManager>();
+        weaponManager = GetComponentInParent<AbilityActivator>() == null ? GetComponentInParent<WeaponManager>() : null;
         playerController = GetComponentInParent<PlayerController>();
         if (barrelEndTransform == null)
         {

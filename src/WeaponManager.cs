@@ -13,7 +13,7 @@ public class WeaponManager : MonoBehaviour
         Secondary
     }
 
-    [Tooltip("Empty - every Shooter among the children")]
+    [Tooltip("Empty - every Shooter among the children but the abilities' own")]
     public List<Shooter> weapons = new List<Shooter>();
     public int primaryWeaponNum = 0;
     public int secondaryWeaponNum = 1;
@@ -44,7 +44,10 @@ public class WeaponManager : MonoBehaviour
         networkAgent = GetComponent<NetworkAgent>();
         if (weapons.Count == 0)
         {
-            weapons.AddRange(GetComponentsInChildren<Shooter>(true));
+            foreach (Shooter shooter in GetComponentsInChildren<Shooter>(true))
+            {
+                if (shooter.GetComponentInParent<AbilityActivator>(true) == null) weapons.Add(shooter);
+            }
         }
         for (int i = 0; i < weapons.Count; i++)
         {

@@ -5,6 +5,71 @@ using Xunit;
 
 public class AbilityTests : SceneTest
 {
+    /// <summary>A melee ability of 25 damage with two swings, in the player with its socket and animation control.</summary>
+    static AbilityActivatorMelee Melee(GameObject playerGo)
+    {
+        var swing = Engine.Prefab("Swing");
+        var blade = swing.AddComponent<BulletMelee>();
+        blade.hitCapsulePoint1 = Actors.Part(swing.transform, "P1", new Vector3(0, 0, 0.5f));
+        blade.hitCapsulePoint2 = Actors.Part(swing.transform, "P2", new Vector3(0, 0, 1.5f));
+        blade.hitCapsuleRadius = 0.5f;
+        var finder = playerGo.GetComponent<ComponentFinder>();
+        finder.gunSocket = Actors.Part(playerGo.transform, "GunSocket", new Vector3(0.3f, 1f, 0.5f));
+        finder.playerAnimationControl = Actors.Child<PlayerAnimationControl>(playerGo, "Body", Vector3.zero);
+        var melee = Actors.Child<AbilityActivatorMelee>(playerGo, "Melee", Vector3.zero);
+        melee.damage = 25f;
+        melee.cooldownTime = 1f;
+        melee.meleeWeaponModel = Actors.Part(melee.transform, "Sword", Vector3.one);
+        foreach (var name in new[] { "Swing0", "Swing1" })
+        {
+            var shooter = Actors.Child<ShooterBullet>(melee.gameObject, name, new Vector3(0, 0, 0.5f));
+            shooter.bulletPrefab = swing;
+            shooter.bulletsAtOnce = 1;
+            shooter.spreadX = shooter.spreadY = 0f;
+        }
+        return melee;
+    }
+
+    [Fact]
+    public void HudButtonsFireTheAbilitiesThatThePlayerInitializesWhenItStarts()
+    {
+        var playerGo = Actors.Player("Player", Vector3.zero);
+        Actors.Gun<ShooterBullet>(playerGo, Actors.FastBullet("Bullet", null));
+        Melee(playerGo);
+        Actors.Child<AbilityActivatorInjection>(playerGo, "Injection", Vector3.zero);
+        playerGo.AddComponent<ActionsController>();
+        var player = LocalPlayer.Spawn(playerGo);
+        var enemy = Actors.Spawn(Actors.Character("Enemy", new Vector3(0, 0, 2f)), 2);
+        var buttons = Make("Buttons", typeof(ButtonsListener)).GetComponent<ButtonsListener>();
+        Engine.Frame(0.02f);
+        player.TakeDamage(Bullet.DamageType.Ballistic, 50f, 1f, Vector3.zero, Vector3.zero);
+
+        buttons.PlayerActionFire((int)ActionsController.ActionType.Melee);
+        buttons.PlayerActionFire((int)ActionsController.ActionType.Injection);
+        Engine.Run(0.6f);
+        Assert.Equal(50f, enemy.currentHealth);
+        Assert.Equal(70f, player.currentHealth);
+    }
+
+    [Fact]
+    public void MeleeSwingsInThePlayerAreNoGunsAndNeitherWaitForNorSpendTheGunsAmmo()
+    {
+        var playerGo = Actors.Player("Player", Vector3.zero);
+        var gun = Actors.Gun<ShooterBullet>(playerGo, Actors.FastBullet("Bullet", null));
+        gun.maxAmmo = 1;
+        var melee = Melee(playerGo);
+        Actors.Spawn(playerGo, 1);
+        var enemy = Actors.Spawn(Actors.Character("Enemy", new Vector3(0, 0, 2f)), 2);
+        Engine.Frame(0.02f);
+        melee.Initialize(ActionsController.ActionType.Melee, false);
+
+        Assert.Equal(new Shooter[] { gun }, playerGo.GetComponent<WeaponManager>().weapons);
+        melee.Fire();
+        Engine.Run(0.6f);
+        Assert.Equal(50f, enemy.currentHealth);
+        Assert.Equal(1, gun.Ammo);
+    }
+
     [Fact]
     public void InjectionHealsOnlyBelowMaxHealthAndThenCoolsDown()
     {
@@ -30,33 +95,15 @@ public class AbilityTests : SceneTest
     [Fact]
     public void MeleeAbilityArmsItsSwingsWhichHitEnemiesInReach()
     {
-        var swing = Engine.Prefab("Swing");
-        var blade = swing.AddComponent<BulletMelee>();
-        blade.hitCapsulePoint1 = Actors.Part(swing.transform, "P1", new Vector3(0, 0, 0.5f));
-        blade.hitCapsulePoint2 = Actors.Part(swing.transform, "P2", new Vector3(0, 0, 1.5f));
-        blade.hitCapsuleRadius = 0.5f;
-
         var playerGo = Actors.Player("Player", Vector3.zero);
         Actors.Gun<ShooterBullet>(playerGo, Actors.FastBullet("Bullet", null));
+        var melee = Melee(playerGo);
+        melee.meleeAnimationId = 3;
         var finder = playerGo.GetComponent<ComponentFinder>();
-        finder.gunSocket = Actors.Part(playerGo.transform, "GunSocket", new Vector3(0.3f, 1f, 0.5f));
-        finder.playerAnimationControl = Actors.Child<PlayerAnimationControl>(playerGo, "Body", Vector3.zero);
+        var shooters = melee.GetComponentsInChildren<ShooterBullet>(true);
         Actors.Spawn(playerGo, 1);
         var enemy = Actors.Spawn(Actors.Character("Enemy", new Vector3(0, 0, 2f)), 2);
         var mate = Actors.Spawn(Actors.Character("Mate", new Vector3(0.5f, 0, 2f)), 1);
-
-        var melee = Actors.Child<AbilityActivatorMelee>(playerGo, "Melee", Vector3.zero);
-        melee.damage = 25f;
-        melee.meleeAnimationId = 3;
-        melee.cooldownTime = 1f;
-        melee.meleeWeaponModel = Actors.Part(melee.transform, "Sword", Vector3.one);
-        var shooters = new[] { "Swing0", "Swing1" }.Select(n => Actors.Child<ShooterBullet>(melee.gameObject, n, new Vector3(0, 0, 0.5f))).ToArray();
-        foreach (var s in shooters)
-        {
-            s.bulletPrefab = swing;
-            s.bulletsAtOnce = 1;
-            s.spreadX = s.spreadY = 0f;
-        }
         Engine.Frame(0.02f);
 
         melee.Initialize(ActionsController.ActionType.Melee, false);
@@ -139,7 +186,6 @@ public class DispencerTests : SceneTest
         var playerGo = Actors.Player("Player", new Vector3(1, 0, 0));
         var playerGun = Actors.Gun<ShooterBullet>(playerGo, bullet);
         var turretGo = Actors.Character("Turret", new Vector3(-1, 0, 0));
-        turretGo.GetComponent<CharacterStats>().searchableCharacterType = SearchableCharacter.SearchableCharacterType.Building;
         var turretGun = Actors.Gun<ShooterBullet>(turretGo, bullet);
         playerGun.maxAmmo = turretGun.maxAmmo = 100;
         Actors.Spawn(playerGo, 1);

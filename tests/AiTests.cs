@@ -213,6 +213,7 @@ public class AiTests : SceneTest
         Assert.Equal(1.75f, agent.speed);
 
         var owner = Units.Seen("Owner", Vector3.zero);
+        owner.AddComponent<PlayerController>();
         var formation = Actors.Child<DroneFormationHelper>(owner, "Formation", Vector3.zero);
         Actors.Child<DronePositionHelper>(formation.gameObject, "Slot", new Vector3(3, 2, -2));
         owner.GetComponent<ComponentFinder>().droneFormationHelper = formation;
@@ -230,6 +231,25 @@ public class AiTests : SceneTest
         drone.SetDroneMode(true);
         Engine.Run(10f);
         Assert.True(Vector3.Distance(drone.transform.position, new Vector3(-17, 0, -2)) < 0.1f);
+    }
+
+    [Fact]
+    public void DroneModeControlSwitchesOnlyTheLocalPlayersDrones()
+    {
+        var mine = Units.AiUnit("Mine", new Vector3(10, 0, 10));
+        var theirs = Units.AiUnit("Theirs", new Vector3(-10, 0, 10));
+        mine.Protector = theirs.Protector = true;
+        Spawn(mine, PlayerSpawner.PlayerId);
+        Spawn(theirs, PlayerSpawner.PlayerId + 1);
+        Engine.Run(0.5f);
+        Assert.False(mine.Protector);
+
+        var control = Make("DroneMode", typeof(DroneModeControl)).GetComponent<DroneModeControl>();
+        control.SetDefenceMode(true);
+        Assert.True(mine.Protector);
+        control.SetDefenceMode(false);
+        Assert.False(mine.Protector);
+        Assert.True(theirs.Protector);
     }
 
     [Fact]

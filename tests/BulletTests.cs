@@ -322,7 +322,7 @@ public class AreaAttackTests : SceneTest
         Actors.Child<SphereCollider>(enemyGo, "Head", new Vector3(0, 1, 0)).gameObject.AddComponent<DamageReciever>();
         var enemy = Actors.Spawn(enemyGo, 2);
         var mate = Enemy(new Vector3(0.6f, 0, 1), 1);
-        var shieldedGo = Actors.Character("Shielded", new Vector3(3, 0, 2));
+        var shieldedGo = Actors.Character("Shielded", new Vector3(0.8f, 0, 2));
         var field = Actors.Child<ForceField>(shieldedGo, "Field", new Vector3(-2, 0, 0));
         field.gameObject.AddComponent<SphereCollider>().radius = 1f;
         var shielded = Actors.Spawn(shieldedGo, 2);
@@ -334,7 +334,7 @@ public class AreaAttackTests : SceneTest
         Assert.Equal(75f, enemy.currentHealth);
         Assert.Equal(100f, mate.currentHealth);
         Assert.Equal(75f, field.Power);
-        Assert.Equal(100f, shielded.currentHealth);
+        Assert.Equal(75f, shielded.currentHealth);
         Assert.False(swing.activeSelf);
     }
 }

@@ -145,23 +145,27 @@ public class CameraTests : SceneTest
     public void PositionControllerEasesToZoomSnapsAcrossFirstPersonAndKeepsTheAimPoint()
     {
         var player = Make("Player", typeof(ComponentFinder), typeof(PlayerController));
+        player.transform.position = new Vector3(12, 0, 5);
         var camBase = Actors.Part(player.transform, "CameraBase", new Vector3(0.6f, 1.6f, 0));
         var controller = Actors.Child<CameraPositionController>(camBase.gameObject, "Camera", new Vector3(0, 0, -3));
         controller.lookTarget = Make("LookTarget").transform;
-        var aim = Actors.Part(controller.lookTarget, "Aim", new Vector3(5, 1.6f, 20));
+        var aim = Actors.Part(controller.lookTarget, "Aim", new Vector3(13, 1.7f, 15));
         var cam = controller.transform;
 
         controller.SetControlZoom(1);
         Engine.Frame(0.02f);
         Assert.InRange(Vector3.Distance(new Vector3(0, 0, -3), cam.localPosition), 0.01f, 3.5f);
         // The player turned so that its aim leaves the camera base for the old aim point.
-        Assert.Equal(Mathf.Atan2(5 - 0.6f, 20) * Mathf.Rad2Deg, player.transform.eulerAngles.y, 2);
+        Assert.Equal(Mathf.Atan2(13 - 12.6f, 15 - 5) * Mathf.Rad2Deg, player.transform.eulerAngles.y, 2);
         Engine.Run(1f);
         Near(new Vector3(0, 0, 1), cam.localPosition);
 
         controller.SetControlZoom(2);
         Near(new Vector3(0, 0.15f, 0.2f), cam.localPosition);
         Near(Vector3.zero, camBase.localPosition);
+        Engine.Frame(0.02f);
+        // First person aims from the player's own position, less the camera's offset.
+        Assert.Equal(Mathf.Atan2(13 - 12, 15 - 0.2f - 5) * Mathf.Rad2Deg, player.transform.eulerAngles.y, 2);
         controller.SetControlZoom(0);
         Near(new Vector3(0, 0, -3), cam.localPosition);
         Near(new Vector3(0.6f, 1.6f, 0), camBase.localPosition);

@@ -96,7 +96,9 @@ public class MissionTests : SceneTest
     {
         new GameObject("CameraPositions");
         var camera = new GameObject("Camera", typeof(Camera), typeof(GameCamera));
-        new GameObject("PlayerSpawnPosPVE").transform.position = new Vector3(5, 0, 5);
+        var spawnPos = new GameObject("PlayerSpawnPosPVE").transform;
+        spawnPos.position = new Vector3(5, 0, 5);
+        spawnPos.rotation = Quaternion.Euler(0, 90, 0);
         var prefab = Engine.Prefab("Hero");
         prefab.AddComponent<PhotonView>();
         prefab.AddComponent<NetworkAgent>();
@@ -110,6 +112,7 @@ public class MissionTests : SceneTest
         var player = PlayerSpawner.myActivePlayer;
         Assert.Equal("Hero(Clone)", player.name);
         Assert.True(player.transform.position == new Vector3(5, 0, 5));
+        Assert.Equal(90f, player.transform.eulerAngles.y, 2);
         Assert.Equal(PlayerSpawner.PlayerId, player.GetComponent<NetworkAgent>().PlayerId);
         Assert.Equal(PlayerSpawner.TeamId, player.GetComponent<NetworkAgent>().TeamId);
         player.transform.position = new Vector3(8, 0, 1);

@@ -9,7 +9,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId;
-        internal int instanceId = ++nextId;
+        internal int instanceId = --nextId; // negative, as Unity gives objects made at run time
         internal bool destroyed;
         string objectName = "";
 
@@ -31,7 +31,7 @@ namespace UnityEngine
         internal Object CloneShallow()
         {
             var copy = (Object)MemberwiseClone();
-            copy.instanceId = ++nextId;
+            copy.instanceId = --nextId;
             return copy;
         }
 
@@ -164,11 +164,12 @@ namespace UnityEngine
                 Collect(child.gameObject, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>()
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = transform; t != null; t = t.parent)
             {
-                if (!t.gameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
                 var c = t.gameObject.GetComponent<T>();
                 if (c != null) return c;
             }
@@ -229,6 +230,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
