@@ -205,8 +205,8 @@ public class Ai : TerraKnightForce.CharacterController
         {
             protector = false;
             protectableObjectTransform = null;
-            // Leaving defence mode keeps half speed, because the protect target was cleared.
-            SlowDownProtector(true);
+            // Leaving defence mode restores the speed that a protector without an owner loses.
+            SlowDownProtector(false);
         }
 
     }
@@ -593,9 +593,9 @@ public class Ai : TerraKnightForce.CharacterController
                         networkAgent.WeaponPlatformHorizontallRotation = weaponPlatformHorizontal.localEulerAngles.y;
                     }
 
-                    // This is written after every local aim tick and overwrites the compensation
-                    // vector set above with factLookAt's local position.
-                    if (factLookAt != null) networkAgent.LookAtTargetIdCompensationV3 = factLookAt.localPosition;
+                    // Without a target, factLookAt's local position is sent in place of the
+                    // compensation vector set above.
+                    if (factLookAt != null && !calculateDirection) networkAgent.LookAtTargetIdCompensationV3 = factLookAt.localPosition;
                 }
             }
         }
@@ -703,11 +703,10 @@ public class Ai : TerraKnightForce.CharacterController
             {
                 navMeshAgent.isStopped = false;
 
-                // The wander point is 20 ahead, rotated about the world origin rather than about
-                // this unit, so it can land far away.
-                randomPos = myTransform.position + myTransform.forward * 20;
+                // The wander point is 20 ahead, turned by a random angle about this unit.
+                randomPos = myTransform.forward * 20;
                 randomRot = UnityEngine.Random.Range(0f, 360f);
-                randomPos = Quaternion.Euler(0, randomRot, 0) * randomPos;
+                randomPos = myTransform.position + Quaternion.Euler(0, randomRot, 0) * randomPos;
 
                 tp = randomPos;
             }
@@ -972,7 +971,7 @@ public class Ai : TerraKnightForce.CharacterController
 
     Transform FindProtectableTarget()
     {
-        target = null;
+        Transform target = null;
 
         if (networkAgent == null) return null;
 
@@ -1190,9 +1189,7 @@ public class Ai : TerraKnightForce.CharacterController
         myTransform = GetComponent<Transform>();
 
         navMeshAgent = myTransform.GetComponentInChildren<NavMeshAgent>();
-        // This assumes a NavMeshAgent child always exists. The null checks on navMeshAgent
-        // elsewhere come after this dereference.
-        nmaToFollow = navMeshAgent.transform;
+        if (navMeshAgent != null) nmaToFollow = navMeshAgent.transform;
 
         cf = GetComponent<ComponentFinder>();
         weaponPlatformHorizontal = cf.WeaponPlatformHorizontal();

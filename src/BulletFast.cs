@@ -49,9 +49,7 @@ public class BulletFast : Bullet
             gradient = myTrailRenderer.colorGradient;
             if (trailChance < 1f)
             {
-                // Trail is shown on half the shots whenever trailChance is below 1; the exact
-                // value is not used.
-                if (UnityEngine.Random.Range(0, 2) > 0)
+                if (UnityEngine.Random.value < trailChance)
                 {
                     myTrailRenderer.enabled = true;
                     if (fadeTime > 0f)
@@ -191,7 +189,7 @@ public class BulletFast : Bullet
             if (waitBeforeDestroyTime < maxWaitBeforeDestroyTime)
             {
                 waitBeforeDestroyTime += Time.deltaTime;
-                if (fadeTime > 0)
+                if (fadeTime > 0 && myTrailRenderer.enabled)
                 {
                     // Linear fade: halfway through maxWaitBeforeDestroyTime the inner keys are at
                     // half their original alpha.

@@ -138,7 +138,7 @@ public class BulletHomingMissile : BulletSlow
 		{
 			if (sc.scTransform == transform)
 				continue;
-			if (sc.scTeamId == playerId)
+			if (sc.scTeamId == teamId)
 				continue;
 			if (sc.IsInvisible)
 				continue;
@@ -166,8 +166,7 @@ public class BulletHomingMissile : BulletSlow
 				return target;
 			}
 		}
-		// If no id matches, the target from an earlier search is returned, which may be null.
-		return target;
+		return null;
 	}
 
 	protected Transform FindNewTargetAdvanced()
@@ -180,7 +179,9 @@ public class BulletHomingMissile : BulletSlow
 		{
 			if (sc.scTransform == transform)
 				continue;
-			if (sc.scTeamId == playerId)
+			if (sc.scTeamId == teamId)
+				continue;
+			if (sc.IsInvisible)
 				continue;
 			if (Vector3.Distance(sc.scTransform.position, myTransform.position) > shootDistance)
 				continue;

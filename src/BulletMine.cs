@@ -130,7 +130,7 @@ public class BulletMine : Bullet
             return;
         }
         this.networkAgent = other.transform.root.GetComponent<NetworkAgent>();
-        if(this.networkAgent != null && this.networkAgent.TeamId != PlayerId)
+        if(this.networkAgent != null && this.networkAgent.TeamId != TeamId)
         {
             isHittable = true;
         }
@@ -154,7 +154,7 @@ public class BulletMine : Bullet
             return;
         }
         this.networkAgent = other.transform.root.GetComponent<NetworkAgent>();
-        if(this.networkAgent != null && this.networkAgent.TeamId != PlayerId)
+        if(this.networkAgent != null && this.networkAgent.TeamId != TeamId)
         {
             isHittable = true;
         }

@@ -110,6 +110,8 @@ public class BulletSlowInvisible : Bullet {
         {
             // Only hits that SetDamage registers count toward the pass-through limit.
             passThroughObjectsNum++;
+            if (lastHit)
+                gameObject.Recycle();
         }
     }
 }

@@ -66,6 +66,7 @@ public class CameraPositionController : MonoBehaviour {
 	public void StopCamPosController(){
 		zoomCorRunning = false;
 		defaultCorRunning = false;
+		lastAutoZoomVal = 0;
 
 		defaultPosition = initialPositiion;
 		myTransform.localPosition = initialPositiion;
@@ -210,5 +211,6 @@ public class CameraPositionController : MonoBehaviour {
 
 	void OnDisable(){
 		if(zoomCor != null || defaultPosCor != null) StopAllCoroutines();
+		zoomCorRunning = defaultCorRunning = false;
 	}
 }

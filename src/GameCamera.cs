@@ -402,6 +402,7 @@ public class GameCamera : MonoBehaviour
         SubscribeEvents(false);
 
         deathEffectCorRunning = false;
+        isShaking = false;
     }
 
     public static void SetZoomValue(WeaponMod.SightType _sightType)

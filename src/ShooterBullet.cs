@@ -111,14 +111,14 @@ public class ShooterBullet : Shooter
                 if (bulletsAtOnce > 1)
                 {
                     // The queue grows only when several bullets leave in one shot.
-                    bulletInQueue = (bulletInQueue > maxBulletInQueue ? maxBulletInQueue : bulletInQueue + 1);
+                    bulletInQueue = (bulletInQueue >= maxBulletInQueue ? maxBulletInQueue : bulletInQueue + 1);
                 }
             }
             else
             {
                 // Even fan across spreadY, centred on the barrel. For example, 3 bullets with
-                // spreadY 30 give -15, 0 and 15 degrees.
-                barrelEndRotation = Quaternion.Euler(0, spreadY * (bulletNum * 1f / (bulletsAtOnce * 1f - 1) - 0.5f), 0);
+                // spreadY 30 give -15, 0 and 15 degrees; a single bullet flies straight.
+                barrelEndRotation = Quaternion.Euler(0, bulletsAtOnce > 1 ? spreadY * (bulletNum * 1f / (bulletsAtOnce * 1f - 1) - 0.5f) : 0f, 0);
             }
 
             // An identity direction or a zero position means no value was received, so the local
@@ -185,9 +185,9 @@ public class ShooterBullet : Shooter
 
         if (shootByRPC)
         {
-            // Identity is sent for multi-bullet shots or when rpcSendRotation is set, so receivers
+            // Identity is sent for multi-bullet shots or unless rpcSendRotation is set, so receivers
             // build the rotation from their own barrel and spread.
-            rpcRotation = (rpcSendRotation || bulletsAtOnce > 1 ? Quaternion.identity : barrelEndRotation);
+            rpcRotation = (!rpcSendRotation || bulletsAtOnce > 1 ? Quaternion.identity : barrelEndRotation);
             // A zero position tells receivers to use their own barrel position.
             rpcCoord = (rpcSendPosition ? barrelEndTransform.position : Vector3.zero);
             networkAgent.SendShootRPC(specialWeapon, weaponIndex, rpcRotation, rpcCoord, _targetId);

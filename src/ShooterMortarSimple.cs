@@ -74,7 +74,7 @@ public class ShooterMortarSimple : ShooterBullet
             // Aim height matches the target height, not the distance-scaled direction.
             hitPositionAim.y = ai.TargetPositionCorrected.y;
             Vector3 lookPos = new Vector3(myTransform.position.x, hitPositionAim.y, myTransform.position.z);
-            hitRotationAim = Quaternion.LookRotation(lookPos);
+            hitRotationAim = Quaternion.LookRotation(hitPositionAim - lookPos);
 
         }
         else

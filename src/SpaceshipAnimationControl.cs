@@ -34,7 +34,9 @@ public class SpaceshipAnimationControl : MonoBehaviour {
 			maxHeight = 1.8f;
 		}
 		ChackLocalControl ();
+	}
 
+	private void OnEnable () {
 		StartCoroutine (CheckKrengen ());
 	}
 

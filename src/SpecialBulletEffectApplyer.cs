@@ -70,6 +70,7 @@ public class SpecialBulletEffectApplyer : MonoBehaviour
     void OnDisable()
     {
         StopAllCoroutines();
+        frostCorRunning = fireCorRunning = false;
     }
 
     public void ApplyEffect(Bullet.DamageType effectType, float effectPower, float effectTime, int playerId)
@@ -96,7 +97,7 @@ public class SpecialBulletEffectApplyer : MonoBehaviour
 
         // A repeat heal recharges the existing effect and replaces its lifetime. This method only
         // handles the visual.
-        if (spawnedHealingEffect == null)
+        if (spawnedHealingEffect == null || !spawnedHealingEffect.activeSelf)
         {
             spawnedHealingEffect = healingEffectPrefab.Spawn(effectBaseTransform.position, Quaternion.Euler(0, Random.Range(0, 360), 0));
             spawnedHealingEffect.transform.SetParent(transform);

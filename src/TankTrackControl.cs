@@ -24,8 +24,8 @@ public class TankTrackControl : MonoBehaviour {
 	private IEnumerator RotateTracksCor () {
 		while (true) {
 			if (speed != 0) {
-				if (textureOffsetNext < -1000f) {
-					textureOffsetNext = 0f;
+				if (textureOffset < -1000f) {
+					textureOffset += 1000f;
 				}
 				textureOffsetNext = textureOffset + speed * speedCoeff;
 				textureOffset = Mathf.Lerp (textureOffset, textureOffsetNext, Time.deltaTime);

@@ -10,10 +10,12 @@ public class AiTests : SceneTest
     static float Flat(Component a, Component b) => Vector3.Distance(new Vector3(a.transform.position.x, 0, a.transform.position.z), new Vector3(b.transform.position.x, 0, b.transform.position.z));
 
     [Fact]
-    public void AiTurnsToAnEnemyAndFiresUntilItIsDestroyed()
+    public void AiTurretTurnsToAnEnemyAndFiresUntilItIsDestroyed()
     {
         var enemy = Units.Spawn("Enemy", new Vector3(8, 0, 6), 6, maxHealth: 100f);
-        var ai = Spawn(Units.AiUnit("Ai", Vector3.zero), 5);
+        var ai = Units.AiUnit("Ai", Vector3.zero);
+        Object.DestroyImmediate(ai.GetComponent<NavMeshAgent>());
+        Spawn(ai, 5);
 
         Engine.Run(5f);
         Assert.True(enemy == null);
@@ -96,7 +98,10 @@ public class AiTests : SceneTest
     [Fact]
     public void SplitPlatformYawsAndPitchesToTheLeadPoint()
     {
-        var ai = Spawn(Units.AiUnit("Ai", Vector3.zero, split: true, bulletSpeed: 20f), 5);
+        var ai = Units.AiUnit("Ai", Vector3.zero, split: true, bulletSpeed: 20f);
+        var cf = ai.GetComponent<ComponentFinder>();
+        cf.factLookAt = Actors.Part(cf.weaponPlatformVertical, "FactLookAt", Vector3.zero);
+        Spawn(ai, 5);
         var runner = Units.Seen("Runner", new Vector3(-10, 3, 12));
         var body = runner.AddComponent<Rigidbody>();
         body.useGravity = false;
@@ -105,13 +110,15 @@ public class AiTests : SceneTest
 
         Engine.Run(2f);
 
-        var cf = ai.GetComponent<ComponentFinder>();
         Vector3 barrel = cf.weaponPlatformVertical.position, target = runner.transform.position;
         // Lead time is the distance to the target's near face over the shell speed.
         Vector3 lead = target + body.velocity * ((Vector3.Distance(target, ai.transform.position) - 0.5f) / 20f);
         Assert.True(Vector3.Angle(cf.weaponPlatformVertical.forward, lead - barrel) < 1f);
         Assert.True(Vector3.Angle(cf.weaponPlatformVertical.forward, target - barrel) > 5f);
         Assert.True(Vector3.Angle(cf.weaponPlatformHorizontal.up, Vector3.up) < 0.1f);
+        // a remote copy aims at the target less the sent compensation, where this barrel points
+        Vector3 compensation = ai.GetComponent<NetworkAgent>().LookAtTargetIdCompensationV3;
+        Assert.True(Vector3.Angle(cf.weaponPlatformVertical.forward, target - compensation - barrel) < 1f);
     }
 
     [Fact]
@@ -225,12 +232,33 @@ public class AiTests : SceneTest
         drone.SetDroneMode(false);
         owner.transform.position = new Vector3(-20, 0, 0);
         Engine.Run(2f);
-        Assert.Equal(1.75f, agent.speed);
+        Assert.Equal(3.5f, agent.speed);
         Assert.True(Vector3.Distance(drone.transform.position, new Vector3(-17, 0, -2)) > 10f);
 
         drone.SetDroneMode(true);
         Engine.Run(10f);
         Assert.True(Vector3.Distance(drone.transform.position, new Vector3(-17, 0, -2)) < 0.1f);
+    }
+
+    [Fact]
+    public void AdvancedProtectorFindingItsOwnerWhileSearchingKeepsTheUnseenEnemyAsItsTarget()
+    {
+        var drone = Units.AiUnit("Drone", new Vector3(0, 0, 2));
+        drone.advancedAi = true;
+        Spawn(drone, 1);
+        var hidden = Units.Spawn("Hidden", new Vector3(0, 0, 12), 6);
+        Wall(new Vector3(0, 0, 8), 6f);
+        Engine.Run(0.5f);
+        drone.SetDroneMode(true);
+        Engine.Run(1f);
+        var owner = Units.Seen("Owner", Vector3.zero);
+        owner.AddComponent<PlayerController>();
+        Actors.Spawn(owner, 1);
+        Engine.Run(1f);
+
+        Object.FindObjectOfType<BoxCollider>().gameObject.SetActive(false);
+        Engine.Run(0.3f);
+        Assert.True(hidden.currentHealth < 1000);
     }
 
     [Fact]

@@ -30,7 +30,7 @@ static class Rounds
     public static GameObject Launch(Bullet prefab, Vector3 position, Quaternion rotation, int targetId = -1, float damage = 40f)
     {
         var round = prefab.gameObject.Spawn(position, rotation);
-        round.GetComponent<Bullet>().SetBullet(1, 1, damage, 0, 0f, targetId);
+        round.GetComponent<Bullet>().SetBullet(3, 1, damage, 0, 0f, targetId);
         return round;
     }
 }
@@ -75,6 +75,8 @@ public class GuidedAndSlowRoundTests : SceneTest
         var missile = Missile("Missile", 20f);
         var side = Actors.Spawn(Actors.Character("Side", new Vector3(6, 0, 8)), 2);
         var ahead = Actors.Spawn(Actors.Character("Ahead", new Vector3(0, 0, 20)), 2);
+        var hidden = Actors.Spawn(Actors.Character("Hidden", new Vector3(3, 0, 12)), 2);
+        hidden.MySearchableCharacter.IsInvisible = true;
         Engine.Frame(0.02f);
 
         Rounds.Launch(missile, Vector3.zero, Quaternion.identity);
@@ -84,13 +86,14 @@ public class GuidedAndSlowRoundTests : SceneTest
 
         Assert.Equal(60f, side.currentHealth);
         Assert.Equal(60f, ahead.currentHealth);
+        Assert.Equal(100f, hidden.currentHealth);
         Assert.False(back.activeSelf);
         Assert.InRange(back.transform.position.z, -31f, -30f);
         Assert.Contains(Object.FindObjectsOfType<HitEffect>(), e => e.transform.position.z < -30f);
     }
 
     [Fact]
-    public void InvisibleRoundPassesThroughActorsAndRecyclesPastRangeOrOnUnhittableLayer()
+    public void InvisibleRoundPassesThroughUpToItsMaxActorsAndRecyclesPastRangeOrOnUnhittableLayer()
     {
         Actors.UpdateManager();
         var prefab = Rounds.Make<BulletSlowInvisible>("Slug", 0.1f);
@@ -100,20 +103,23 @@ public class GuidedAndSlowRoundTests : SceneTest
         prefab.hitDamageReduce = 0.5f;
         prefab.layerMaskUnhittable = 1 << 9;
         var mate = Actors.Spawn(Actors.Character("Mate", new Vector3(0, 0, 3)), 1);
-        var enemies = new[] { 6f, 9f, 12f, 18f }.Select(z => Actors.Spawn(Actors.Character("Enemy", new Vector3(0, 0, z)), 2)).ToArray();
+        var enemies = new[] { 6f, 9f, 12f }.Select(z => Actors.Spawn(Actors.Character("Enemy", new Vector3(0, 0, z)), 2)).ToArray();
         var wall = Make("Wall", typeof(BoxCollider));
         wall.layer = 9;
-        wall.transform.position = new Vector3(0, 0, 15);
+        wall.transform.position = new Vector3(15, 0, 0);
         Engine.Frame(0.02f);
 
         var forward = Rounds.Launch(prefab, Vector3.zero, Quaternion.identity);
+        var side = Rounds.Launch(prefab, Vector3.zero, Quaternion.Euler(0, 90, 0));
         var back = Rounds.Launch(prefab, Vector3.zero, Quaternion.Euler(0, 180, 0));
         Engine.Run(2f);
 
         Assert.Equal(100f, mate.currentHealth);
-        Assert.Equal(new[] { 60f, 60f, 80f, 100f }, enemies.Select(e => e.currentHealth));
+        Assert.Equal(new[] { 60f, 60f, 100f }, enemies.Select(e => e.currentHealth));
         Assert.False(forward.activeSelf);
-        Assert.InRange(forward.transform.position.z, 14f, 15f);
+        Assert.InRange(forward.transform.position.z, 8f, 9f);
+        Assert.False(side.activeSelf);
+        Assert.InRange(side.transform.position.x, 14f, 15f);
         Assert.False(back.activeSelf);
         Assert.InRange(back.transform.position.z, -31f, -30f);
     }

@@ -169,5 +169,18 @@ public class CameraTests : SceneTest
         controller.SetControlZoom(0);
         Near(new Vector3(0, 0, -3), cam.localPosition);
         Near(new Vector3(0.6f, 1.6f, 0), camBase.localPosition);
+
+        // an ease cut off by disabling, or by stopping the controller, starts again on the next auto zoom
+        controller.SetAutoZoom(1f);
+        Engine.Frame(0.02f);
+        controller.gameObject.SetActive(false);
+        controller.gameObject.SetActive(true);
+        controller.SetAutoZoom(2f);
+        Engine.Run(1f);
+        Near(new Vector3(0, 0, 2), cam.localPosition);
+        controller.StopCamPosController();
+        controller.SetAutoZoom(2f);
+        Engine.Run(1f);
+        Near(new Vector3(0, 0, 2), cam.localPosition);
     }
 }

@@ -161,6 +161,14 @@ public class DamageTests : SceneTest
         Assert.Equal(70f, monster.currentHealth);
         var heal = GameObject.Find("HealMonster(Clone)");
         Assert.True(heal.activeSelf && heal.transform.parent == monsterGo.transform);
+
+        // a unit disabled while frozen is frozen and thawed anew once enabled
+        Hurt(monster, 0f, Frost, 0.5f, 1f);
+        monsterGo.SetActive(false);
+        monsterGo.SetActive(true);
+        Hurt(monster, 0f, Frost, 0.5f, 1f);
+        Engine.Run(1.1f);
+        Assert.Equal(4f, agent.speed);
     }
 
     [Fact]

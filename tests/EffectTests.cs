@@ -15,9 +15,13 @@ public class EffectTests : SceneTest
         life.AddComponent<ObjectLifetime>().maxLifeTime = 0.3f;
         var shell = Engine.Prefab("Shell");
         shell.AddComponent<ShellLifetime>().maxLifeTime = 0.3f;
-        var prefabs = new[] { bullet, life, shell, Actors.Effect("Hit", 0.3f) };
+        var faded = Actors.FastBullet("Faded", null).GetComponent<BulletFast>();
+        faded.fadeTime = 0.2f;
+        faded.trailChance = 0f;
+        var prefabs = new[] { bullet, life, shell, Actors.Effect("Hit", 0.3f), faded.gameObject };
         var spawned = prefabs.Select(p => p.Spawn(Vector3.zero, Quaternion.identity)).ToList();
         spawned[0].GetComponent<Bullet>().SetBullet(1, 1, 10f, 0, 30f, -1);
+        spawned[4].GetComponent<Bullet>().SetBullet(1, 1, 10f, 0, 30f, -1);
 
         Engine.Run(0.2f);
         Assert.All(spawned, go => Assert.True(go.activeSelf));

@@ -18,6 +18,7 @@ public class WeaponTests : SceneTest
         gun.clipSize = 30;
         gun.burstSize = 10;
         gun.maxAmmo = 100;
+        gun.chaoticSpread = false;
         var target = Actors.Spawn(Actors.Character("Target", new Vector3(0, 0, 10)), 2);
         Actors.Spawn(shooterGo, 1);
 
