@@ -6,6 +6,7 @@ using UnityEngine;
 public class CollisionChecker : MonoBehaviour {
 
     [SerializeField] private bool isInContact;
+    private int contacts;
     
     void Awake ()
     {
@@ -28,12 +29,14 @@ public class CollisionChecker : MonoBehaviour {
 
     void OnTriggerEnter(Collider other)
     {
+        contacts++;
         isInContact = true;
     }
 
     void OnTriggerExit(Collider other)
     {
-        // Any single exit clears the flag, even if other colliders are still inside.
-        isInContact = false;
+        // The flag clears only when the last overlapping collider has left.
+        contacts--;
+        isInContact = contacts > 0;
     }
 }

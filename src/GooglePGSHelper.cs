@@ -82,6 +82,11 @@ public class GooglePGSHelper : MonoBehaviour
             return;
         if (Social.Active.localUser.authenticated)
         {
+            if (instance.cloudSynchronisationRunning)
+            {
+                instance.synchronizeOneMoreTime = true;
+                return;
+            }
             instance.isSaving = true;
             instance.OpenSavedGame();
         }
@@ -108,6 +113,11 @@ public class GooglePGSHelper : MonoBehaviour
             return;
         if (Social.Active.localUser.authenticated)
         {
+            if (instance.cloudSynchronisationRunning)
+            {
+                instance.synchronizeOneMoreTime = true;
+                return;
+            }
             instance.isSaving = false;
             instance.OpenSavedGame();
         }
@@ -345,6 +355,8 @@ public class GooglePGSHelper : MonoBehaviour
             LeaderboardTimeSpan.AllTime,
             (LeaderboardScoreData data) =>
             {
+                if (data.PlayerScore == null)
+                    return;
                 long score = data.PlayerScore.value;
                 // Reverses the x1000 scaling used when reporting, e.g. a stored 12500 becomes
                 // level 12.5.

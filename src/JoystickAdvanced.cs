@@ -76,13 +76,17 @@ public class JoystickAdvanced : MonoBehaviour, IPointerDownHandler, IPointerUpHa
 		joystickMoveRadius = joystickBorderTransform.rect.width* canvas.scaleFactor / 2f;
 		SetStaticJoystick(SettingsManager.enableStaticJoystick);
 
-		// Subscribed only after the first layout pass. OnDisable unsubscribes, but re-enabling
-		// does not subscribe again.
+		// Subscribed only after the first layout pass. OnDisable unsubscribes, and re-enabling
+		// subscribes again.
 		SettingsManager.OnStaticJoystickSettingsChange += SetStaticJoystick;
 	}
 	void OnEnable()
 	{
 		CreateVirtualAxes(); // Setup the joystick
+		if(joystickBorderGo != null){
+			SetStaticJoystick(SettingsManager.enableStaticJoystick);
+			SettingsManager.OnStaticJoystickSettingsChange += SetStaticJoystick;
+		}
 	}
 
 	public void SetStaticJoystick(bool _static){

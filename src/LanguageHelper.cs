@@ -7,7 +7,7 @@ public class LanguageHelper
     {
         SystemLanguage language = Application.systemLanguage;
 
-        string toReturn = "EN"; //English by default
+        string toReturn = "en"; //English by default
 
         switch (language)
         {

@@ -24,6 +24,11 @@ public class RemoteSettingsManager : MonoBehaviour {
         RemoteSettings.Updated += HandleRemoteUpdate;
     }
 
+    private void OnDestroy()
+    {
+        RemoteSettings.Updated -= HandleRemoteUpdate;
+    }
+
     private void SetDefaultValues()
     {
         string strI = null;

@@ -13,7 +13,10 @@ public partial class SafePlayerPrefs
         foreach(string str in properties){
             this.properties.Add(str);
         }
-        Save ();
+        // Only the first run stores a checksum, so values edited between runs are still noticed.
+        if (!PlayerPrefs.HasKey ("CHECKSUM" + key)) {
+            Save ();
+        }
     }
     private string GenerateChecksum(){
 

@@ -185,7 +185,7 @@ public class ShooterBullet : Shooter
 
         if (shootByRPC)
         {
-            // Identity is sent for multi-bullet shots or unless rpcSendRotation is set, so receivers
+            // Identity is sent for multi-bullet shots or while rpcSendRotation is off, so receivers
             // build the rotation from their own barrel and spread.
             rpcRotation = (!rpcSendRotation || bulletsAtOnce > 1 ? Quaternion.identity : barrelEndRotation);
             // A zero position tells receivers to use their own barrel position.

@@ -66,12 +66,12 @@ public class Spawner : MonoBehaviour
         if (PhotonNetwork.isMasterClient)
         {
             spawnedObject = PhotonNetwork.InstantiateSceneObject(enemyPrefab.name, barrelEndTransform.position, spownPointTransform.rotation, 0, null);
-        }
 
-        na = spawnedObject.GetComponent<NetworkAgent>();
-        if (na != null)
-        {
-            na.SetCharacter(playerId, teamId, 0);
+            na = spawnedObject.GetComponent<NetworkAgent>();
+            if (na != null)
+            {
+                na.SetCharacter(playerId, teamId, 0);
+            }
         }
 
         // The angle and resource changes are kept here but no throttling is done by this method

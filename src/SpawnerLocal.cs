@@ -88,7 +88,7 @@ public class SpawnerLocal : MonoBehaviour
     {
         flashPrefab.CreatePool(5);
 
-        angle = transform.rotation.z;
+        angle = transform.eulerAngles.y;
 
         // Re-enabling cancels any pending cooldown and refills the resource to its starting value.
         StopAllCoroutines();

@@ -132,6 +132,13 @@ public class ControlsTests : SceneTest
         Assert.Equal(0f, Axis("v"));
         Near(new Vector3(300, 300, 0), knob.position);
         Assert.True(border.gameObject.activeSelf);
+
+        // disabled and enabled again, the stick still follows the setting
+        stick.gameObject.SetActive(false);
+        stick.gameObject.SetActive(true);
+        SettingsManager.SetStaticJoystick(true);
+        SettingsManager.enableStaticJoystick = false;
+        Assert.True(border.gameObject.activeSelf);
     }
 
     [Fact]

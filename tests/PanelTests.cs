@@ -215,17 +215,23 @@ public class PanelTests : SceneTest
     public void ContactHoldsWhileATriggerOverlaps()
     {
         var checker = new GameObject("Checker", typeof(SphereCollider)).AddComponent<CollisionChecker>();
-        var zone = new GameObject("Zone", typeof(BoxCollider));
-        zone.GetComponent<BoxCollider>().isTrigger = true;
-        zone.transform.position = new Vector3(5, 0, 0);
+        var zones = new[] { new GameObject("Zone", typeof(BoxCollider)), new GameObject("Zone2", typeof(BoxCollider)) };
+        foreach (var zone in zones)
+        {
+            zone.GetComponent<BoxCollider>().isTrigger = true;
+            zone.transform.position = new Vector3(5, 0, 0);
+        }
         Engine.Frame(0.02f);
         Assert.False(checker.IsInContact);
 
-        zone.transform.position = Vector3.zero;
+        foreach (var zone in zones) zone.transform.position = Vector3.zero;
         Engine.Run(0.1f);
         Assert.True(checker.IsInContact);
 
-        zone.transform.position = new Vector3(5, 0, 0);
+        zones[0].transform.position = new Vector3(5, 0, 0);
+        Engine.Frame(0.02f);
+        Assert.True(checker.IsInContact);
+        zones[1].transform.position = new Vector3(5, 0, 0);
         Engine.Frame(0.02f);
         Assert.False(checker.IsInContact);
     }

@@ -14,6 +14,7 @@ public class SettingsAndChecksTests : SceneTest
 
         PlayerPrefs.SetString("Coins", "99");
         Assert.True(prefs.HasBeenEdited());
+        Assert.True(new SafePlayerPrefs("save", "Coins", "Gems").HasBeenEdited());
 
         prefs.Save();
         PlayerPrefs.DeleteKey("CHECKSUMsave");
@@ -78,7 +79,7 @@ public class SettingsAndChecksTests : SceneTest
     [Theory]
     [InlineData(SystemLanguage.Russian, "ru")]
     [InlineData(SystemLanguage.Unknown, "en")]
-    [InlineData(SystemLanguage.ChineseSimplified, "EN")]
+    [InlineData(SystemLanguage.ChineseSimplified, "en")]
     public void LanguageCodeFollowsTheSystemLanguage(SystemLanguage language, string code)
     {
         Application.systemLanguage = language;
