@@ -70,8 +70,7 @@ public class AbilityActivatorMelee : AbilityActivator
         weaponManager.MeleeWeaponModel = meleeWeaponModel.gameObject;
         meleeWeaponModel.gameObject.SetActive(false);
 
-        var playerAnimController = compFind.playerAnimationControl;
-		playerAnimController.MeleeAnimationId = meleeAnimationId;
+        compFind.playerAnimationControl.MeleeAnimationId = meleeAnimationId;
 
         // Passing true includes inactive children, so shooters disabled in the prefab still get an
         // index and damage.

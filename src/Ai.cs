@@ -1053,8 +1053,8 @@ public class Ai : TerraKnightForce.CharacterController
 
     void SubscribeArmoryEvent(bool subScribe)
     {
-        if (subScribe) ArmoryManager.OnSelectWeaponEvent += new ArmoryManager.SelectWeaponEvent(WeaponChange);
-        else ArmoryManager.OnSelectWeaponEvent -= new ArmoryManager.SelectWeaponEvent(WeaponChange);
+        if (subScribe) ArmoryManager.OnSelectWeaponEvent += WeaponChange;
+        else ArmoryManager.OnSelectWeaponEvent -= WeaponChange;
     }
 
     void SetTargetId(int _targetId)

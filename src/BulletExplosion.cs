@@ -27,8 +27,7 @@ public class BulletExplosion : Bullet {
         yield return null;
 
         Collider insideHitCollider = null;
-        Collider[] colliders = null;
-        colliders = Physics.OverlapSphere(transform.position, 0.5f, layerMask);
+        Collider[] colliders = Physics.OverlapSphere(transform.position, 0.5f, layerMask);
         for (int i = 0; i < colliders.Length; i++) {
             DamageReciever dRec = colliders[i].GetComponent<DamageReciever>();
             if (dRec != null) {

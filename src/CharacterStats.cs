@@ -315,7 +315,7 @@ public class CharacterStats : MonoBehaviour
             string playerName = isPlayer ? networkAgent.PlayerName() : null;
             bool friendly = networkAgent.TeamId == PlayerSpawner.TeamId;
             bool mine = networkAgent.PlayerId == PlayerSpawner.PlayerId;
-            GameObject go = Instantiate(healthBarPrefab) as GameObject;
+            GameObject go = Instantiate(healthBarPrefab);
             healthSlider = go.GetComponent<HealthSlider>();
             healthSlider.Initialize(healthBarPosition, playerName, isPlayer, friendly, mine);
         }

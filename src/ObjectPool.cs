@@ -24,7 +24,7 @@ public static class ObjectPool
         pooledObjects.Add(prefab, list);
         for (int i = 0; i < initialPoolSize; i++)
         {
-            GameObject obj = (GameObject)Object.Instantiate(prefab);
+            GameObject obj = Object.Instantiate(prefab);
             obj.SetActive(false);
             list.Add(obj);
             spawnedObjects[obj] = prefab;
@@ -50,7 +50,7 @@ public static class ObjectPool
 
         if (obj == null)
         {
-            obj = (GameObject)Object.Instantiate(prefab, position, rotation);
+            obj = Object.Instantiate(prefab, position, rotation);
             spawnedObjects[obj] = prefab;
             return obj;
         }
