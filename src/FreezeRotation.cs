@@ -9,12 +9,11 @@ public class FreezeRotation : MonoBehaviour
     {
         // This searches the whole root hierarchy, including inactive objects. The first
         // "WeaponPlatform" is used and must exist.
-        Transform[] array = transform.root.GetComponentsInChildren<Transform>(true);
-        foreach (Transform item in array)
+        foreach (Transform child in transform.root.GetComponentsInChildren<Transform>(true))
         {
-            if (item.name == "WeaponPlatform")
+            if (child.name == "WeaponPlatform")
             {
-                weaponPlatform = item;
+                weaponPlatform = child;
                 break;
             }
         }

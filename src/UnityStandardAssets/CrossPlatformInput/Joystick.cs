@@ -168,14 +168,14 @@ namespace UnityStandardAssets.CrossPlatformInput
 				if(taps.Length > 0){
 					// Uses the newest touch, on the assumption that it is the one that caused this
 					// event when several fingers are down.
-					Touch firstTap = taps[taps.Length - 1];
-					if(InRistrictedArea(new Vector3(firstTap.position.x, firstTap.position.y, 0))){
-						if(firstTap.phase == TouchPhase.Began || firstTap.phase == TouchPhase.Moved){
-							Vector3 delta = new Vector3 ( firstTap.position.x- m_StartPos.x, firstTap.position.y - m_StartPos.y );
+					Touch newestTap = taps[taps.Length - 1];
+					if(InRistrictedArea(new Vector3(newestTap.position.x, newestTap.position.y, 0))){
+						if(newestTap.phase == TouchPhase.Began || newestTap.phase == TouchPhase.Moved){
+							Vector3 delta = new Vector3 ( newestTap.position.x- m_StartPos.x, newestTap.position.y - m_StartPos.y );
 							myTransform.position = Vector3.ClampMagnitude(delta, MovementRange) + m_StartPos;
 							UpdateVirtualAxes(myTransform.position);
 						}
-						if(firstTap.phase == TouchPhase.Ended){
+						if(newestTap.phase == TouchPhase.Ended){
 							myTransform.position = m_StartPos;
 							UpdateVirtualAxes(m_StartPos);
 						}
