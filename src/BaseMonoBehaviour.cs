@@ -1,8 +1,8 @@
 using UnityEngine;
  
 /// <summary>
-/// Override these hooks and register with UpdateManagerAdvanced; only UpdateNormal is called by the
-/// code shown here.
+/// Override these hooks and register with UpdateManagerAdvanced; only UpdateNormal is called, by
+/// UpdateManagerAdvanced.
 /// </summary>
 public abstract class BaseMonoBehaviour : MonoBehaviour
 { 

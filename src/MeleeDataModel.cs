@@ -18,7 +18,7 @@ public struct MeleeListContainer
 public struct MeleeDataModel
 {
     /// <summary>
-    /// Field names are kept short as they stand; the constructor sets every field in order.
+    /// The constructor sets every field in order.
     /// </summary>
     public int id;
     public int unl;

@@ -51,6 +51,10 @@ public class Shooter : MonoBehaviour
     protected int ammo;
     protected int ammoInClip;
     protected int ammoInBurst;
+    /// <summary>
+    /// Only a multi-bullet chaotic shot grows this, the offline spread uses it, and the offline
+    /// recoil scaling reads it.
+    /// </summary>
     protected float bulletInQueue;
     protected int bulletNum;
     protected float bulletSpeed;

@@ -9,10 +9,6 @@ using UnityEngine;
 /// </summary>
 public class ShooterBullet : Shooter
 {
-    /// <summary>
-    /// Only a multi-bullet chaotic shot grows this, the offline spread uses it, and the offline
-    /// recoil scaling reads it.
-    /// </summary>
     [Space(10)]
     public GameObject bulletPrefab;
     protected GameObject bullet;
@@ -91,8 +87,6 @@ public class ShooterBullet : Shooter
     private void SpawnBullet(Quaternion _rpcBulletDir, Vector3 _rpcBulletPos, int _targetId)
     {
         bullet = null;
-        bulletNum = 0;
-
         bulletNum = 0;
         while (bulletNum < bulletsAtOnce)
         {
